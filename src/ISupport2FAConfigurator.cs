@@ -1,0 +1,5 @@
+namespace Jalvavik.Api.Auth.Identity.Email2FA;
+public interface ISupport2FAConfigurator
+{
+    Task<bool> Send2FACodeAsync(string email, string code);
+}
