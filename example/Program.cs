@@ -14,7 +14,6 @@ app.Run();
 
 class ConsoleConfigurator : BaseApiAuthConfigurator<BaseApiPermissions>, ISupport2FAConfigurator
 {
-    // Writes the code to the console in place of sending an email.
     public Task<bool> Send2FACodeAsync(string email, string code)
     {
         Console.WriteLine($"2FA code for {email}: {code}");

@@ -43,6 +43,7 @@ internal class Api2FAService : IApi2FAService
     {
         if (!_apiMemoryCache.TryGetValue(GetEmailCodeKey(email, code), out var result))
         {
+            _apiMemoryCache.Remove(x => x.Email == email);
             return ApiResponseFactory.Create<ApiAuthResponse>(ResponseErrorCode.AuthorizationFailed, TranslatorExtension.Translate("GeneralAuth.VerificationFailed"));
         }
         var input = result.Content;

@@ -55,13 +55,13 @@ public class ApiAuthControllerTests
     }
 
     [Fact]
-    public async Task NewRequestReplacesTheEarlierCode()
+    public async Task NewRequestReplacesTheEarlierCodeAndAWrongCodeVoidsIt()
     {
         await Login("bob@example.com");
         var first = RecordingConfigurator.Code;
         await Login("bob@example.com");
         Assert.Equal(401, (await Verify("bob@example.com", first)).StatusCode);
-        Assert.Equal(200, (await Verify("bob@example.com")).StatusCode);
+        Assert.Equal(401, (await Verify("bob@example.com")).StatusCode);
     }
 
     [Fact]
